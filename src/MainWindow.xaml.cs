@@ -171,7 +171,7 @@ namespace SkyDriveSimpleViewer
 					new Action<SkyDriveFolder, SkyDriveItem[]>(
 						AfterFolderSelected),
 					folder,
-					items);
+					(object)items);
 			}
 			catch (Exception e)
             {
