@@ -28,9 +28,9 @@ namespace SkyDriveSimpleViewer
 				GetManifestResourceStream(
 					"SkyDriveSimpleViewer.Properties.SkyDrive.png");
 			BitmapDecoder decoder = BitmapDecoder.Create(stream,
-				BitmapCreateOptions.None, BitmapCacheOption.Default);
-			// BitmapCacheOption.Default may still read from the stream after Create, so Frames is
-			// taken after the close.
+				BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+			// BitmapCacheOption.OnLoad reads the whole image in Create, so the stream can be
+			// closed before Frames is taken.
 			stream.Close();
 			this.Icon = decoder.Frames[0] as ImageSource;
 		}
