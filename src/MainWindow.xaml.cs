@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using System.Reflection;
 using System.Threading;
 using System.IO;
@@ -32,7 +31,7 @@ namespace SkyDriveSimpleViewer
 			// BitmapCacheOption.OnLoad reads the whole image in Create, so the stream can be
 			// closed before Frames is taken.
 			stream.Close();
-			this.Icon = decoder.Frames[0] as ImageSource;
+			this.Icon = decoder.Frames[0];
 		}
 
 		private void OnWindowLoaded(object sender, RoutedEventArgs e)
